@@ -252,7 +252,7 @@ namespace ElsaTec.Installer
                 e.DrawFocusRectangle();
             };
 
-            cmbLanguage.SelectedIndex = 0;
+            cmbLanguage.SelectedIndex = Array.FindIndex(langs, l => l.Code == currentLang);
             cmbLanguage.SelectedIndexChanged += (s, e) =>
             {
                 LanguageItem item = cmbLanguage.SelectedItem as LanguageItem;
