@@ -541,7 +541,9 @@ namespace ElsaTec.Installer
                         key.SetValue("Publisher", "MiviRia Team");
                         key.SetValue("InstallLocation", installDir);
                         key.SetValue("DisplayIcon", icoPath);
-                        key.SetValue("UninstallString", "cmd.exe /c rd /s /q \"" + installDir + "\"");
+                        string desktopLink = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "MiviRia Sudoku.lnk");
+                        string startMenuDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "MiviRia Sudoku");
+                        key.SetValue("UninstallString", "cmd.exe /c del /f /q \"" + exePath + "\" \"" + icoPath + "\" \"" + desktopLink + "\" \"" + Path.Combine(startMenuDir, "MiviRia Sudoku.lnk") + "\" & rd \"" + startMenuDir + "\" & rd \"" + installDir + "\" & reg delete \"HKCU\\" + regPath + "\" /f");
                         key.SetValue("NoModify", 1, RegistryValueKind.DWord);
                         key.SetValue("NoRepair", 1, RegistryValueKind.DWord);
                     }

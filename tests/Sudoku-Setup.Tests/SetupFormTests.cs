@@ -140,6 +140,11 @@ namespace ElsaTec.Installer.Tests
                 Assert.Equal(targetDir, key.GetValue("InstallLocation"));
                 Assert.Equal(Path.Combine(targetDir, "Sudoku.ico"), key.GetValue("DisplayIcon"));
                 Assert.Equal(1, key.GetValue("NoModify"));
+                string uninstall = (string)key.GetValue("UninstallString");
+                Assert.StartsWith("cmd.exe /c del /f /q \"" + Path.Combine(targetDir, "Sudoku.exe") + "\" \"" + Path.Combine(targetDir, "Sudoku.ico") + "\"", uninstall);
+                Assert.Contains("\"" + Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "MiviRia Sudoku.lnk") + "\"", uninstall);
+                Assert.Contains(" & rd \"" + targetDir + "\" & ", uninstall);
+                Assert.EndsWith(" & reg delete \"HKCU\\Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\ElsaTec\" /f", uninstall);
             }
         }
 
