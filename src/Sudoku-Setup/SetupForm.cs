@@ -373,7 +373,7 @@ namespace ElsaTec.Installer
                 Cursor = Cursors.Hand
             };
             btnInstall.FlatAppearance.BorderSize = 0;
-            btnInstall.Click += new EventHandler(BtnInstall_Click);
+            btnInstall.Click += BtnInstall_Click;
 
             btnCancel = new Button
             {
